@@ -75,6 +75,43 @@ namespace DABRadio
             FMTuner = 0x0C
         }
 
+        /// <summary>
+        /// Byte 1 of a reply: what kind of message the module sends.
+        /// </summary>
+        public enum PacketMessages : byte
+        {
+            PM_RadioATRUpdate = 0x00,
+            PM_CommandUpdate = 0x01,
+            PM_DABScanUpdate = 0x02,
+            PM_TextUpdate = 0x03,
+            PM_DABTuneUpdate = 0x04,
+            PM_FMScanUpdate = 0x05,
+            PM_FMNameUpdate = 0x06,
+            PM_DABTextUpdate = 0x07,
+            PM_QualityUpdate = 0x08,
+            PM_RDSUpdate = 0x09,
+            PM_RDSTextUpdate = 0x0A,
+            PM_TimeUpdate = 0x0B
+        }
+
+        /// <summary>
+        /// Byte 4 of a reply: whether the module accepted the command.
+        /// </summary>
+        public enum ModuleResultType : byte
+        {
+            CommandOK = 0x00,
+            InvalidCommand = 0x01,
+            InvalidParameters = 0x02
+        }
+
+        /// <summary>
+        /// Byte 5 of a reply: the result of a command.
+        /// </summary>
+        public enum ModuleCommandResult : byte
+        {
+            InvalidRequest = 0x01
+        }
+
         #region Private members
         private int _ErrorCount;
         private bool _WaitingForATR;

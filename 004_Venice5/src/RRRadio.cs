@@ -319,7 +319,7 @@ namespace Venice5
                 }
                 foreach (string thisExt in ExtList)
                 {
-                    if (Radio.CurrentBand == DABRadio.RadioBand.RadioFM)
+                    if (Radio.CurrentBand == DABRadio.RadioBand.FM)
                     {
                         // The frequency is used in its raw integer form, so 10150 looks for
                         // "10150.jpg".
@@ -588,7 +588,7 @@ namespace Venice5
                     }
                     else
                     {
-                        if (Radio.CurrentBand == DABRadio.RadioBand.RadioFM)
+                        if (Radio.CurrentBand == DABRadio.RadioBand.FM)
                         {
                             _SearchMode = SModes.Scan;
 
@@ -776,7 +776,7 @@ namespace Venice5
                     }
                     else
                     {
-                        if (Radio.CurrentBand == DABRadio.RadioBand.RadioFM)
+                        if (Radio.CurrentBand == DABRadio.RadioBand.FM)
                         {
                             // Learning replaces the local list. If the saved list is active, it is
                             // written out first and the mode switches to local, so the saved list
@@ -913,7 +913,7 @@ namespace Venice5
             switch (LBL.ToLower())
             {
                 case "fmam":
-                    if (Radio.CurrentBand == DABRadio.RadioBand.RadioFM)
+                    if (Radio.CurrentBand == DABRadio.RadioBand.FM)
                     {
                         ReturnValue = "FM";
                     }
@@ -927,7 +927,7 @@ namespace Venice5
                     break;
                 case "frequence":
                 case "frequency":
-                    if (Radio.CurrentBand != DABRadio.RadioBand.RadioFM)
+                    if (Radio.CurrentBand != DABRadio.RadioBand.FM)
                     {
                         ReturnValue = Radio.DAB_Frequency.Replace("MHz", "").Substring(4);
                     }
@@ -975,7 +975,7 @@ namespace Venice5
                     break;
 
                 case "dabnewstation":
-                    if (Radio.CurrentBand == DABRadio.RadioBand.RadioDAB)
+                    if (Radio.CurrentBand == DABRadio.RadioBand.DAB)
                     {
                         if (Radio.NewStation.ServiceName != null)
                         {
@@ -1067,7 +1067,7 @@ namespace Venice5
                         break;
                     case "trackname":
                     case "audiotrack":
-                        if (Radio.CurrentBand != DABRadio.RadioBand.RadioFM)
+                        if (Radio.CurrentBand != DABRadio.RadioBand.FM)
                         {
                             ReturnValue = Radio.DAB_Frequency.Replace("MHz", "").Substring(4);
                         }
@@ -1131,7 +1131,7 @@ namespace Venice5
                     ReturnValue = SState.ToString();
                     break;
                 case "fmam":
-                    if (Radio.CurrentBand == DABRadio.RadioBand.RadioFM)
+                    if (Radio.CurrentBand == DABRadio.RadioBand.FM)
                     {
                         ReturnValue = "True";
                     }
@@ -1194,9 +1194,9 @@ namespace Venice5
                 case "dabactive":
                     // DAB counts as active only when the station is on the DAB band and its tuning
                     // is valid.
-                    if(Radio.CurrentStation.Band == DABRadio.RadioBand.RadioDAB)
+                    if(Radio.CurrentStation.Band == DABRadio.RadioBand.DAB)
                     {
-                        if (Radio.CurrentStation.Tuning == DABRadio.TuningStatus.Valid)
+                        if (Radio.CurrentStation.Tuning == DABRadio.TuningStatus.Tuned)
                         {
                             ReturnValue = "True";
                         }
@@ -1273,7 +1273,7 @@ namespace Venice5
                         {
                             // If the station is not yet valid, nothing happens and the next tick
                             // checks again without issuing a new seek.
-                            if (Radio.CurrentStation.Tuning == DABRadio.TuningStatus.Valid)
+                            if (Radio.CurrentStation.Tuning == DABRadio.TuningStatus.Tuned)
                             {
                                 LastFreq = Radio.CurrentFreq;
                                 // The name uses the count before adding and the list index uses

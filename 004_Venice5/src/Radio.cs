@@ -262,7 +262,7 @@ namespace Venice5
             if (e.Scanning == true)
             {
                 DoLog("Radio Seeking: " + FStr);
-                if (CurrentBand == RadioBand.FM_BAND)
+                if (CurrentBand == RadioBand.FM)
                 {
                     Decimal Dec;
                     Decimal.TryParse(FStr, out Dec);
@@ -327,7 +327,7 @@ namespace Venice5
         public static void RadioTune(int F)//100Khz
         {
             // Zero is ignored, and direct frequency tuning does not apply in the DAB band.
-            if (F == 0 || CurrentBand == RadioBand.DAB_BAND)
+            if (F == 0 || CurrentBand == RadioBand.DAB)
                 return;
 
             // Tuning values arrive in 100 kHz units, while the module's FM tune call is given ten
@@ -341,7 +341,7 @@ namespace Venice5
 
         public static void RadioSeekUp()
         {
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
             {
                 _Venice5.DABStationUp();
                 return;
@@ -352,13 +352,13 @@ namespace Venice5
         {
             // A stop is sent only when the DAB band is current and a scan is running. The FM stop
             // command is what ends it.
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
                 if (_Venice5.Scanning == true)
                     _Venice5.FMScanStop();
         }
         public static void RadioSeekDown()
         {
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
             {
                 _Venice5.DABStationDown();
                 return;
@@ -368,7 +368,7 @@ namespace Venice5
         }
         public static void RadioTuneUp()
         {
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
             {
                 _Venice5.DABStationUp();
                 return;
@@ -378,7 +378,7 @@ namespace Venice5
         }
         public static void RadioTuneDown()
         {
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
             {
                 _Venice5.DABStationDown();
                 return;
@@ -387,7 +387,7 @@ namespace Venice5
         }
         public static void RadioFineUp()
         {
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
             {
                 _Venice5.DABStationUp();
                 return;
@@ -397,7 +397,7 @@ namespace Venice5
         }
         public static void RadioFineDown()
         {
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
             {
                 _Venice5.DABStationDown();
                 return;
@@ -423,7 +423,7 @@ namespace Venice5
                 // gives 32767. For DAB the divisor is 5, so a DAB value of 3 gives 39321. Reading
                 // this property when no station object exists throws.
                 int Signal = _Venice5.CurrentStation.SignalQuality; 
-                if (_Venice5.CurrentStation.Band == RadioBand.FM_BAND)
+                if (_Venice5.CurrentStation.Band == RadioBand.FM)
                     return Signal * 65535 / 100;
                 else
                     return Signal*65535/5;
@@ -465,7 +465,7 @@ namespace Venice5
 
         public static void BandToggle()
         {
-            if (CurrentBand == RadioBand.FM_BAND)
+            if (CurrentBand == RadioBand.FM)
                 _Venice5.RadioDAB();
             else
                 _Venice5.RadioFM();
@@ -473,7 +473,7 @@ namespace Venice5
 
         public static void DABSelect()
         {
-            if (CurrentBand == RadioBand.DAB_BAND)
+            if (CurrentBand == RadioBand.DAB)
                 _Venice5.DABTuneStation();
         }
 
@@ -486,24 +486,24 @@ namespace Venice5
             // The four band combinations are matched exactly. When switching bands, the band
             // command is sent before tuning. A station whose band is neither FM nor DAB is
             // ignored.
-            if (station.Band == RadioBand.FM_BAND && CurrentBand == RadioBand.DAB_BAND)
+            if (station.Band == RadioBand.FM && CurrentBand == RadioBand.DAB)
             {
                 _Venice5.RadioFM();
                 _Venice5.FMTuneFreq(station.Freq);
                 return;
             }
-            if (station.Band == RadioBand.DAB_BAND && CurrentBand == RadioBand.FM_BAND)
+            if (station.Band == RadioBand.DAB && CurrentBand == RadioBand.FM)
             {
                 _Venice5.RadioDAB();
                 _Venice5.DABTuneDirectStation(station);
                 return;
             }
-            if (station.Band == RadioBand.FM_BAND && CurrentBand == RadioBand.FM_BAND)
+            if (station.Band == RadioBand.FM && CurrentBand == RadioBand.FM)
             {
                 _Venice5.FMTuneFreq(station.Freq);
                 return;
             }
-            if (station.Band == RadioBand.DAB_BAND && CurrentBand == RadioBand.DAB_BAND)
+            if (station.Band == RadioBand.DAB && CurrentBand == RadioBand.DAB)
             {
                 _Venice5.DABTuneDirectStation(station);
                 return;
@@ -531,7 +531,7 @@ namespace Venice5
         {
             // A scan counts as a DAB scan only while the DAB band is current, so FM seeks are
             // never reported here.
-            get { return _Venice5.Scanning && CurrentBand == RadioBand.DAB_BAND; }
+            get { return _Venice5.Scanning && CurrentBand == RadioBand.DAB; }
         }
         public static string DAB_ScanStatus
         {
