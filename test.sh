@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Builds the solution and runs every test.
+# Builds the solution and runs every test, with the modem-line shim preloaded.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build Radio.slnx
-dotnet test Radio.slnx --no-build
+bash build.sh
+LD_PRELOAD="$PWD/stubs/ptyshim/bin/ptyshim.so" dotnet test Radio.slnx --no-build

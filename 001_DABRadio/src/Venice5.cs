@@ -474,7 +474,7 @@ namespace DABRadio
         {
             // Reads only complete 32-byte frames. A partial frame stays in the port buffer until
             // more bytes arrive and the event fires again.
-            while (_SerialPort.BytesToRead >= 32)
+            while (_SerialPort.IsOpen && _SerialPort.BytesToRead >= 32)
             {
                 try
                 {
