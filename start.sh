@@ -1,9 +1,10 @@
 #!/usr/bin/env bash
 # Starts a program of this project with its stand-ins, in run/NAME:
 #   bash start.sh dabradio    the module stand-in, then the DABRadio example
+#   bash start.sh hdradio     the front-end stand-in with the HD Radio plug-in, commands on stdin
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
-name=${1:?"usage: bash start.sh dabradio"}
+name=${1:?"usage: bash start.sh dabradio|hdradio"}
 bash "$root/build.sh" >/dev/null
 mkdir -p "$root/run/$name"
 cd "$root/run/$name"
@@ -22,6 +23,9 @@ case "$name" in
     dabradio)
         module
         dotnet "$(dll examples/DABRadioExample)"
+        ;;
+    hdradio)
+        { echo "set radioport ${HDRADIOCOMM_PORT:-1}"; cat; } | dotnet "$(dll stubs/RoadRunner)" HDRadio
         ;;
     *)
         echo "unknown program: $name" >&2

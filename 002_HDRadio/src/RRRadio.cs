@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using GenericRadio;
 using System.IO;
 using System.Timers;
 

@@ -52,7 +52,7 @@ namespace HDRadio
 
 
         #endregion
-        static MJSGAudio.Audio myHDAudio;
+        static Audio myHDAudio;
         static public void DoLog(string message)
         {
             if (RadioDebug)
@@ -565,7 +565,7 @@ namespace HDRadio
             // when no external line-in capture is configured.
             if ((MyHDRadio.RadioType == HDRadioComm.HDRadio.HardwareType.MP3Car) && (FWStrings[1] == "HDSDKV1.12Beta1 HMA1.0.13") && (UsingExternalAudioCapture == false))
             {
-                myHDAudio = new MJSGAudio.Audio();
+                myHDAudio = new Audio();
                 if (myHDAudio.DeviceExists)
                 {
                     myHDAudio.Start();
