@@ -2,9 +2,11 @@
 # Starts a program of this project with its stand-ins, in run/NAME:
 #   bash start.sh dabradio    the module stand-in, then the DABRadio example
 #   bash start.sh hdradio     the front-end stand-in with the HD Radio plug-in, commands on stdin
+#   bash start.sh venice5     the module stand-in, then the front-end stand-in with the Venice5
+#                             plug-in on COM3, commands on stdin
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
-name=${1:?"usage: bash start.sh dabradio|hdradio"}
+name=${1:?"usage: bash start.sh dabradio|hdradio|venice5"}
 bash "$root/build.sh" >/dev/null
 mkdir -p "$root/run/$name"
 cd "$root/run/$name"
@@ -26,6 +28,10 @@ case "$name" in
         ;;
     hdradio)
         { echo "set radioport ${HDRADIOCOMM_PORT:-1}"; cat; } | dotnet "$(dll stubs/RoadRunner)" HDRadio
+        ;;
+    venice5)
+        module
+        { echo "set radioport 3"; cat; } | dotnet "$(dll stubs/RoadRunner)" Venice5
         ;;
     *)
         echo "unknown program: $name" >&2

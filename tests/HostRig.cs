@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using RoadRunner;
+using Venice5Module;
 
 namespace Tests
 {
     /// <summary>
     /// A tuner plug-in in the front-end stand-in, in a folder of its own that is the working
-    /// directory and the cache and config path. What the front end prints is logged.
+    /// directory and the cache and config path, with the module stand-in there as COM3 for the
+    /// Venice5 plug-in. What the front end prints is logged.
     /// </summary>
     public sealed class HostRig : IDisposable
     {
@@ -27,7 +29,20 @@ namespace Tests
                 Do("set " + setting);
         }
 
+        /// <summary>
+        /// The Venice5 plug-in, set to radioport 3 unless settings give a port, on the module
+        /// stand-in.
+        /// </summary>
+        public static HostRig Venice5(bool silent, params string[] settings)
+        {
+            HostRig rig = new HostRig("Venice5", Array.Exists(settings, s => s.Contains("port")) ? settings : [.. settings, "radioport 3"]);
+            rig.Module = new Module(3, rig.Folder) { Silent = silent };
+            return rig;
+        }
+
         public Host Host { get; private set; }
+
+        public Module Module { get; private set; }
 
         /// <summary>
         /// Runs one host command and returns its result.
@@ -86,6 +101,7 @@ namespace Tests
         public void Dispose()
         {
             Stop();
+            Module?.Dispose();
             Directory.SetCurrentDirectory(Path.GetTempPath());
             Directory.Delete(Folder, true);
         }

@@ -474,7 +474,9 @@ namespace DABRadio
         {
             // Reads only complete 32-byte frames. A partial frame stays in the port buffer until
             // more bytes arrive and the event fires again.
-            while (_SerialPort.IsOpen && _SerialPort.BytesToRead >= 32)
+            try
+            {
+            while (_SerialPort.BytesToRead >= 32)
             {
                 try
                 {
@@ -534,6 +536,8 @@ namespace DABRadio
                 }
                 catch { }  // Possible radio off way in message processing
             }
+            }
+            catch { }  // The port closed between frames
         }
         #endregion
 

@@ -350,9 +350,9 @@ namespace Venice5
         }
         public static void RadioSeekStop()
         {
-            // A stop is sent only when the DAB band is current and a scan is running. The FM stop
+            // A stop is sent only when the FM band is current and a scan is running. The FM stop
             // command is what ends it.
-            if (CurrentBand == RadioBand.DAB)
+            if (CurrentBand == RadioBand.FM)
                 if (_Venice5.Scanning == true)
                     _Venice5.FMScanStop();
         }
