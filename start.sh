@@ -4,9 +4,10 @@
 #   bash start.sh hdradio     the front-end stand-in with the HD Radio plug-in, commands on stdin
 #   bash start.sh venice5     the module stand-in, then the front-end stand-in with the Venice5
 #                             plug-in on COM3, commands on stdin
+#   bash start.sh mixer       the SYRETIA mixer example on the Core Audio stand-in
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
-name=${1:?"usage: bash start.sh dabradio|hdradio|venice5"}
+name=${1:?"usage: bash start.sh dabradio|hdradio|venice5|mixer"}
 bash "$root/build.sh" >/dev/null
 mkdir -p "$root/run/$name"
 cd "$root/run/$name"
@@ -32,6 +33,9 @@ case "$name" in
     venice5)
         module
         { echo "set radioport 3"; cat; } | dotnet "$(dll stubs/RoadRunner)" Venice5
+        ;;
+    mixer)
+        dotnet "$(dll examples/MixerExample)"
         ;;
     *)
         echo "unknown program: $name" >&2
