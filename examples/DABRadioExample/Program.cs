@@ -38,7 +38,7 @@ namespace DABRadioExample
                 && Step("Next service", radio.DABStationUp, "DabStationEvent")
                 && Step("Last service", radio.DABStationLast, "DabStationEvent")
                 && Step("Tune the scrolled service", radio.DABTuneStation, "DabTuneEvent: Tuned")
-                && Step("Time and date (traced only with Debugging on)", () => radio.DABInfo(1))
+                && TimeAndDate(radio)
                 && Step("FM mono", () => { radio.RadioFM(); radio.FMMono(); }, "RadioBandEvent: FM", "RadioStatusEvent: Mono")
                 && Step("FM auto", radio.FMAuto, "RadioStatusEvent: Stereo")
                 && Step("Radio off", radio.RadioOff, "RadioPowerEvent: RadioOff");
@@ -50,6 +50,18 @@ namespace DABRadioExample
         {
             Console.WriteLine("  " + line);
             _Events.Add(line);
+        }
+
+        /// <summary>
+        /// The driver reports the module's time and date only as a Debugging trace, so Debugging
+        /// is on for this step alone.
+        /// </summary>
+        private static bool TimeAndDate(Venice5 radio)
+        {
+            radio.Debugging = true;
+            bool traced = Step("Time and date", () => radio.DABInfo(1), "DisplayFaultEvent: DateTime=");
+            radio.Debugging = false;
+            return traced;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace RoadRunner
         {
             Assembly assembly = new AssemblyLoadContext(plugin).LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, plugin + ".dll"));
             _Radio = Activator.CreateInstance(assembly.GetType(plugin + ".RRRadio"));
-            SDK = new SDK(print);
+            SDK = new SDK(print, Skin("osk.skin"));
             Type sdk = assembly.GetType(plugin + ".SDK");
             sdk.GetField("RRSDK", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SDK);
             sdk.GetField("objAddType", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, typeof(SDK));

@@ -12,10 +12,12 @@ namespace RoadRunner
     {
         private readonly Dictionary<string, string> _Variables = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Action<string> _Print;
+        private readonly Form _Osk;
 
-        public SDK(Action<string> print)
+        public SDK(Action<string> print, Form osk)
         {
             _Print = print;
+            _Osk = osk;
         }
 
         /// <summary>
@@ -31,9 +33,14 @@ namespace RoadRunner
             _Print("RRLog: " + message);
         }
 
+        /// <summary>
+        /// Prints the command; OSKTEXT;TEXT also gives the keyboard (osk.skin) its text.
+        /// </summary>
         public void Execute(string cmd, bool wait)
         {
             _Print("Execute: " + cmd);
+            if (cmd.StartsWith("OSKTEXT;"))
+                _Osk.OskText = cmd.Substring("OSKTEXT;".Length);
         }
 
         /// <summary>
