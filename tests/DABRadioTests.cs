@@ -277,6 +277,16 @@ namespace Tests
                 rig.Radio.FMTuneFreq(98100);
                 rig.Log.WaitFor("FmTune 98.10", 6);
                 Assert.Equal(new[] { FMAuto, FMAuto, FMTune }, rig.Sent(before));
+
+                // Updates that arrive meanwhile, here those of a scan, do not stop the retry.
+                rig.Radio.FMScanUp();
+                rig.Log.WaitFor("FmScan True");
+                before = rig.Module.Received.Length;
+                rig.Module.Ignore = 1;
+                rig.Radio.FMMono();
+                rig.Log.WaitFor("FmTune 101.10");
+                EventLog.Until(() => rig.Sent(before).Length == 2);
+                Assert.Equal(new[] { FMMono, FMMono }, rig.Sent(before));
             }
         }
 

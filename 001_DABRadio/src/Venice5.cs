@@ -430,9 +430,9 @@ namespace DABRadio
                     if (payloadSize > 25)
                     {
                         // This is frame bookkeeping for the continuation frames. Each one starts
-                        // with its type byte followed by up to 25 data bytes.
-                        payloadSize -= 19;
-                        msgIndex = 19;
+                        // with its type byte followed by up to 25 data bytes, from data index 25 on.
+                        payloadSize -= 25;
+                        msgIndex = 25;
 
                         switch (type)
                         {
@@ -464,7 +464,7 @@ namespace DABRadio
                     }
 
                     // The reply timer starts once the whole command has been written.
-                    // ProcessMessage stops it when any reply arrives.
+                    // ProcessMessage stops it when the reply to it arrives.
                     _TimerCommTimeout.Enabled = true;
                 }
             }
@@ -608,10 +608,13 @@ namespace DABRadio
 
             try
             {
-                // Any reply that parses this far resets the retry count and stops the reply timer,
-                // even when it is not a reply to the command at the head of the queue.
-                _ErrorCount = 0;
-                _TimerCommTimeout.Enabled = false;
+                // Only the reply to the command at the head of the queue resets the retry count
+                // and stops the reply timer.
+                if (message[2] == _SequenceID)
+                {
+                    _ErrorCount = 0;
+                    _TimerCommTimeout.Enabled = false;
+                }
                 int packetSequence = message[1];
                 commandSequence = message[2];
                 int payloadSize = message[3];
@@ -655,6 +658,7 @@ namespace DABRadio
                             // The ATR frame is the module's power-up announcement. It ends the
                             // wait started by RadioReset and returns the timeout to its normal 1
                             // s.
+                            _TimerCommTimeout.Enabled = false;
                             _TimerCommTimeout.Interval = 1000;
                             _Station.Clear();
                             _isScanning = false;
@@ -993,20 +997,23 @@ namespace DABRadio
             }
             finally
             {
-                CheckForChange();
-
                 // Only a reply carrying the current sequence id completes the head command.
                 // Unsolicited updates and late replies never advance the queue.
-                if (commandSequence == _SequenceID)     // Only respond to current command
+                lock (_QueueLock)
                 {
-                    if (_Queue.Count > 0)
+                    if (commandSequence == _SequenceID)     // Only respond to current command
                     {
-                        _Queue.Dequeue();   // We are done with this now
-                                            // Keep going until we are out of commands
                         if (_Queue.Count > 0)
-                            SendQueuedItemToModule();
+                        {
+                            _Queue.Dequeue();   // We are done with this now
+                                                // Keep going until we are out of commands
+                            if (_Queue.Count > 0)
+                                SendQueuedItemToModule();
+                        }
                     }
                 }
+
+                CheckForChange();
             }    
         }
         #endregion
@@ -1104,12 +1111,12 @@ namespace DABRadio
         }
 
 		/// <summary>
-		/// Sets the band that RadioOn powers up into. If the radio is already on, only the stored
-		/// band changes.
+		/// Sets the band that RadioOn powers up into. If the radio is already on, nothing changes.
 		/// </summary>
 		public void RadioOn(RadioBand band)
 		{
-			_Band = band;
+			if (_Power == RadioState.RadioOff)
+				_Band = band;
 			RadioOn();
 		}
 
@@ -1333,8 +1340,8 @@ namespace DABRadio
 
             if ((_Power == RadioState.RadioOn) && (Band == RadioBand.FM))
             {
-                // Accepts 87500..108000 kHz. Values outside the range return false, but every
-                // other path returns true, including when the radio is off or on DAB.
+                // Accepts 87500..108000 kHz. Values outside the range return false, as does a
+                // call while the radio is off or on DAB.
                 switch (frequency)
                 {
                     case int n when (n > 108000):
@@ -1357,8 +1364,9 @@ namespace DABRadio
                 SendCommandToModule(ModuleSystems.FMTuner, ModuleCommands.FMAuto);
                 SendCommandToModule(ModuleSystems.FMTuner, ModuleCommands.FMTune, data);
                 Dump("FMTuneFreq()");
+                OK = true;
             }
-            return true;
+            return OK;
         }
 
         public void FMTuneUp()
@@ -1547,7 +1555,7 @@ namespace DABRadio
 
         /// <summary>
         /// The first timeout resends the head command. The second drops it and moves on. If the
-        /// count goes past 2 before any reply resets it, the whole queue is cleared.
+        /// count goes past 2 before a reply to the head command resets it, the whole queue is cleared.
         /// </summary>
         private void _TimerCommTimeout_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -1561,22 +1569,25 @@ namespace DABRadio
                 return;
             }
             
-            _ErrorCount++;
-            if (_ErrorCount < 2) //  retry once
+            lock (_QueueLock)
             {
-                if (_Queue.Count > 0)
-                    SendQueuedItemToModule();
-            }
-            else if (_ErrorCount == 2) // throw away this command
-            {
-                if (_Queue.Count > 0)
-                    _Queue.Dequeue();               // Made it this far bail it
+                _ErrorCount++;
+                if (_ErrorCount < 2) //  retry once
+                {
+                    if (_Queue.Count > 0)
+                        SendQueuedItemToModule();
+                }
+                else if (_ErrorCount == 2) // throw away this command
+                {
+                    if (_Queue.Count > 0)
+                        _Queue.Dequeue();               // Made it this far bail it
  
-                if (_Queue.Count > 0)
-                    SendQueuedItemToModule();       // Get the next one
+                    if (_Queue.Count > 0)
+                        SendQueuedItemToModule();       // Get the next one
+                }
+                else
+                     _Queue.Clear();                    // Major problem Clear the queue
             }
-            else
-                 _Queue.Clear();                    // Major problem Clear the queue
         }
         #endregion
         #endregion

@@ -93,10 +93,11 @@ namespace Venice5Module
             foreach (Service service in services)
             {
                 service.Multiplex = mux;
-                // Bytes 0 and 1 name the multiplex and the service; bytes 8..10 stay equal, as
-                // the driver's reassembly of long messages needs.
+                // Bytes 0 and 1 name the multiplex and the service, and byte 30 the multiplex
+                // again; bytes 8..10 stay equal, as the driver's reassembly of long messages needs.
                 service.Tuning[0] = id;
                 service.Tuning[1] = (byte)(mux.Services.Count + 1);
+                service.Tuning[30] = id;
                 mux.Services.Add(service);
             }
             return mux;
