@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -109,6 +110,19 @@ namespace Tests
                 rig.Run("cmd rtune;101.1", "cmd tune", "osk .2", "skin osk.skin", "cmd enter");
                 Assert.Equal("2", rig.Do("label hdsub"));
                 Assert.Equal("10110", rig.Do("freq"));
+
+                // The tuner's "98.7 FM" reads the same under a culture with a decimal comma.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    rig.Run("tune 9850", "cmd tuneup");
+                    Assert.Equal("9870", rig.Do("freq"));
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
             }
         }
 
@@ -287,6 +301,10 @@ namespace Tests
                     Assert.Equal("0: 1. 98.5 - Other", rig.Do("list"));
                     Assert.Equal("True", rig.Do("ind local"));
                 }
+                // Leaving the named list keeps the built-in local list; no name loads nothing.
+                rig.Do("cmd local");
+                Assert.Equal("10110,Local HD", File.ReadAllLines(rig.File("RadioLocal.ini"))[1]);
+                Assert.Equal("2 loadlist", rig.Do("cmd loadlist"));
             }
         }
 

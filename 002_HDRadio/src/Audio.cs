@@ -104,6 +104,7 @@ namespace HDRadio
             catch
             {
                 // A failure in setting up output marks the device missing, so Start does nothing.
+                waveOut?.Dispose();
                 deviceIndex = -2;
             }
         }
@@ -161,6 +162,8 @@ namespace HDRadio
             catch
             {
                 _Active = false;
+                waveIn?.Dispose();
+                waveIn = null;
             }
         }
 

@@ -287,6 +287,9 @@ namespace HDRadio
             }
 
             filePath = cachePath + filePath;
+            // A custom list is never written, so it cannot overwrite the built-in local list.
+            if (_CustomList)
+                return;
 
             using (StreamWriter fileWriter = new StreamWriter(filePath, false))
             {
@@ -330,8 +333,7 @@ namespace HDRadio
                 return;
 
 
-            // RPreset is reset here and then set to a 0-based index below, unlike the 1-based
-            // value used elsewhere.
+            // RPreset is reset here and then set to the 1-based number of a matching row below.
             _RPreset = 0;
             frm.GetType().InvokeMember("PLClear",
                System.Reflection.BindingFlags.InvokeMethod, null, frm, null);
@@ -357,7 +359,7 @@ namespace HDRadio
                 // later one.
                 if (Val(_PlayListFreqs[t]) == Radio.CurrentFreq)
                 {
-                    _RPreset = t;
+                    _RPreset = t + 1;
                 }
             }
             // Centring runs once, after every row has been added.
@@ -406,7 +408,7 @@ namespace HDRadio
 
             if (Val(_PlayListFreqs[t]) == Radio.CurrentFreq)
             {
-                _RPreset = t;
+                _RPreset = t + 1;
             }
         }
 

@@ -672,9 +672,12 @@ namespace HDRadio
                 case "loadpresets":
                 case "loadlist":
                     // Loading a named list always forces local mode.
-                    _LocalMode = true;
-                    Presets.RLoadPresets(sCMDs[1], CachePath, _LocalMode);
-                    Refresh(ref rPForm);
+                    if (sCMDs.Length == 2)
+                    {
+                        _LocalMode = true;
+                        Presets.RLoadPresets(sCMDs[1], CachePath, _LocalMode);
+                        Refresh(ref rPForm);
+                    }
                     iRet = 2;
                     break;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace HDRadio
 {
@@ -600,7 +601,7 @@ namespace HDRadio
             {
                 message = message.Replace(" FM","");
                 decimal freq;
-                decimal.TryParse(message, out freq);
+                decimal.TryParse(message, NumberStyles.Number, CultureInfo.InvariantCulture, out freq);
                 // Converts the tuner's "101.1" text back to the 10110 form used by CurrentFreq. A
                 // parse failure leaves freq at 0, so CurrentFreq becomes 0.
                 Radio.CurrentFreq = (int)(freq * 100);
@@ -740,7 +741,7 @@ namespace HDRadio
             {
                 message = message.Replace(" FM","");
                 decimal freq;
-                decimal.TryParse(message, out freq);
+                decimal.TryParse(message, NumberStyles.Number, CultureInfo.InvariantCulture, out freq);
                 // Seek progress updates CurrentFreq only, leaving LastFMFreq and LastAMFreq to
                 // confirmed tunes.
                 Radio.CurrentFreq = (int)(freq * 100);

@@ -126,9 +126,11 @@ namespace HDRadio
         /// <returns></returns>
         public static string GetInfo(string inf)
         {
-            // This overload checks only for a missing SDK object; unlike the others it still
-            // queries the host when calls are disabled.
             if (RRSDK == null)
+            {
+                return null;
+            }
+            if (_Enabled == false)
             {
                 return null;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using MJSGAudio; using MJSGAudio.Wave;
@@ -9,11 +10,11 @@ namespace HDRadio
     {
         bool Streaming;
 
-        Queue<byte> SourceStream;
+        ConcurrentQueue<byte> SourceStream;
 
         public WaveOutStream()
         {
-            SourceStream = new Queue<byte>();
+            SourceStream = new ConcurrentQueue<byte>();
         }
 
         /// <summary>
@@ -80,7 +81,7 @@ namespace HDRadio
             // playback.
             if (SourceStream.Count == 0)
             {
-                buffer[0] = 0;
+                buffer[offset] = 0;
                 return 1;
             }
 
@@ -95,9 +96,9 @@ namespace HDRadio
                 // return value can be smaller than count.
                 for (bufferOffset = 0; bufferOffset < count; bufferOffset++)
                 {
-                    if (SourceStream.Count > 0 )
+                    if (SourceStream.TryDequeue(out byte sample))
                     {
-                        buffer[bufferOffset] = SourceStream.Dequeue();
+                        buffer[offset + bufferOffset] = sample;
                     }
 
                     else
