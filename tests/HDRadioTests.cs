@@ -58,7 +58,7 @@ namespace Tests
         [Fact]
         public void CheckTellsADisabledPortAndAMissingTuner()
         {
-            foreach (var (port, check, screen) in new[] { ("-1", "True", null), ("0", "False", "set to 0(Disabled)"), ("5", "False", "could not be found. Check comport settings.") })
+            foreach (var (port, check, screen) in new[] { ("-1", "False", null), ("0", "False", "set to 0(Disabled)"), ("5", "False", "could not be found. Check comport settings.") })
                 using (HostRig rig = new HostRig("HDRadio", "radioport " + port))
                 {
                     rig.Do("start");

@@ -81,10 +81,20 @@ namespace Tests
             }
             using (HostRig rig = HostRig.Venice5(false, "radioport 0"))
             {
-                // No radio object is made on port 0, so this start is not stopped.
-                rig.Host.Do("start");
+                rig.Do("start");
                 Assert.Equal("False", rig.Do("check"));
                 Assert.Contains(rig.Log.Lines, l => l.StartsWith("ErrScrn") && l.Contains("set to 0(Disabled)"));
+                // No radio object is made on port 0: stop neither saves the presets it never loaded
+                // nor fails.
+                File.WriteAllText(rig.File("DABRadio.ini"), "kept");
+                Assert.Equal("stopped", rig.Do("stop"));
+                Assert.Equal("kept", File.ReadAllText(rig.File("DABRadio.ini")));
+            }
+            using (HostRig rig = HostRig.Venice5(false, "radioport -1", "hdradioport -1"))
+            {
+                rig.Do("start");
+                Assert.Equal("False", rig.Do("check"));
+                Assert.DoesNotContain(rig.Log.Lines, l => l.StartsWith("ErrScrn"));
             }
             using (HostRig rig = HostRig.Venice5(true))
             {
@@ -369,6 +379,12 @@ namespace Tests
                     Assert.Equal("0: 1. 98.10 - Local", rig.Do("list"));
                     Assert.Equal("True", rig.Do("ind local"));
                 }
+                // A preset added to the named list does not reach the built-in local list; no name
+                // loads nothing.
+                AddPreset(rig, "Other");
+                rig.Do("cmd local");
+                Assert.DoesNotContain("Other", File.ReadAllText(rig.File("DABRadioLocal.ini")));
+                Assert.Equal("2 loadlist", rig.Do("cmd loadlist"));
             }
         }
 

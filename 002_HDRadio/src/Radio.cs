@@ -67,9 +67,9 @@ namespace HDRadio
             bool bReturn = false;
             if (HDPort == -1)
             {
-                // A port of -1 means no tuner is configured. Returning true stops an error screen
-                // from appearing on every call.
-                return true; //Prevents multiple requests to the port, if there is nothing there.
+                // A port of -1 means no tuner is configured. No error screen is shown, and as no
+                // tuner object is made, the radio is not available.
+                return false; //Prevents multiple requests to the port, if there is nothing there.
             }
             else if(HDPort == 0)
             {

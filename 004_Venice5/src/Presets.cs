@@ -199,7 +199,7 @@ namespace Venice5
 
 		/// <summary>
 		/// Always writes one of the two standard names under cachePath, never a user supplied list
-		/// path, and overwrites the file.
+		/// path, and overwrites the file. A loaded user supplied list is not written at all.
 		/// </summary>
 		public static void RSavePresets(string fileName, string cachePath, bool localMode)
 		{
@@ -211,6 +211,8 @@ namespace Venice5
 			else
 				fileSpec = "DABRadioLocal.ini";
 			fileSpec = cachePath + fileSpec;
+			if (_CustomList)
+				return;
 			using (TextWriter writer = new StreamWriter(fileSpec, false))
 			{
 				try
@@ -236,8 +238,7 @@ namespace Venice5
 			bool bSEPG = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
 			if (!bSEPG || sS != "radio_player.skin") return;
 
-			// Unlike RCheckPreset, this leaves _RPreset as a 0-based list index, and 0 both for no
-			// match and for a match on the first row.
+			// As in RCheckPreset, _RPreset ends as the 1-based number of the matching row, or 0.
 			_RPreset = 0;
 			frm.GetType().InvokeMember("PLClear", BindingFlags.InvokeMethod, null, frm, null);
 			for (int t = 0; t < _SavedData.PlayList.Count; t++)
@@ -261,7 +262,7 @@ namespace Venice5
 
 				frm.GetType().InvokeMember("PLAddItem", BindingFlags.InvokeMethod, null, frm, new object[] { result });
 				if (_SavedData.PlayList[t].GetStationHash() == Radio.CurrentStation.GetStationHash())
-					_RPreset = t;
+					_RPreset = t + 1;
 			}
 			frm.GetType().InvokeMember("PLCenterList", BindingFlags.InvokeMethod, null, frm, null);
 		}
@@ -291,7 +292,7 @@ namespace Venice5
 			frm.GetType().InvokeMember("PLAddItem", BindingFlags.InvokeMethod, null, frm, new object[] { result });
 			// Matches on frequency and band only, not on the station hash used elsewhere.
 			if (_SavedData.PlayList[t].Frequency == Radio.CurrentStation.Frequency && _SavedData.PlayList[t].Band == Radio.CurrentStation.Band)
-				_RPreset = t;
+				_RPreset = t + 1;
 		}
 
 		/// <summary>

@@ -159,12 +159,12 @@ namespace Venice5
         {
             try
             {
-                // Any exception from SDK setup is swallowed. If it happens, construction continues
-                // without the surf timer being created.
-                SDK.SetSDK();
-                SDK.Enabled = true;
+                // Any exception from SDK setup is swallowed. The surf timer is created first, so
+                // it exists even then.
                 _SurfTimer = new System.Timers.Timer();
                 _SurfTimer.Elapsed += _SurfTimer_Elapsed;
+                SDK.SetSDK();
+                SDK.Enabled = true;
             }
             catch
             {
@@ -752,9 +752,12 @@ namespace Venice5
                 case "loadlist":
                     // Local mode is set first because the mode is passed to the loader along with
                     // the list name.
-                    _LocalMode = true;
-                    Presets.RLoadPresets(CMDArray[1], CachePath, _LocalMode);
-                    Refresh(ref rPForm);
+                    if (CMDArray.Length == 2)
+                    {
+                        _LocalMode = true;
+                        Presets.RLoadPresets(CMDArray[1], CachePath, _LocalMode);
+                        Refresh(ref rPForm);
+                    }
                     frmNeedsRefresh = 2;
                     break;
 

@@ -62,11 +62,12 @@ namespace Venice5
         public static bool RadioCheck()
         {
             bool RadioState = false;
-            // A port of -1 counts as available without any checks. A port of 0 means disabled. Any
-            // other port is usable only if the module was found during start-up.
+            // A port of -1 shows no error screen, but no radio object is made on it, so it is not
+            // available. A port of 0 means disabled. Any other port is usable only if the module
+            // was found during start-up.
             if (ComPort == -1)
             {
-                RadioState = true;
+                RadioState = false;
             }
             else if (ComPort == 0)
                 SDK.ErrScrn("Venice5", "Device Error", "Sorry, The RadioPort is set to 0(Disabled).", -1);
@@ -280,8 +281,11 @@ namespace Venice5
         public static void RadioStop()
         {
             // Active is cleared just before the check below, so presets are always saved on stop,
-            // before the port is closed.
+            // before the port is closed. A start that made no radio object loaded no presets, and
+            // there is nothing to save or close.
             Active = false;
+            if (_Venice5 == null)
+                return;
             //Call only if inactive
             if (!Active)
                 Presets.RSavePresets("", _RRRadio.CachePath, _RRRadio.LocalMode);
@@ -351,9 +355,9 @@ namespace Venice5
         public static void RadioSeekStop()
         {
             // A stop is sent only when the FM band is current and a scan is running. The FM stop
-            // command is what ends it.
+            // command is what ends it. With no radio object, no scan is running.
             if (CurrentBand == RadioBand.FM)
-                if (_Venice5.Scanning == true)
+                if (_Venice5?.Scanning == true)
                     _Venice5.FMScanStop();
         }
         public static void RadioSeekDown()
