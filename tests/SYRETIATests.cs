@@ -47,6 +47,9 @@ namespace Tests
             _Mixer.SetLineLevel(0, 65);
             Assert.Equal(65, _Mixer.GetLineLevel(0));
             Assert.Equal(0.65f, Endpoint.MasterVolumeLevelScalar, 4);
+            _Mixer.SetLineLevel(0, 29);
+            Assert.Equal(29, _Mixer.GetLineLevel(0));
+            _Mixer.SetLineLevel(0, 65);
             _Mixer.SetLineLevel(2, 20);
             Assert.Equal(20, _Mixer.GetLineLevel(2));
             Assert.Equal(65, _Mixer.GetLineLevel(0));

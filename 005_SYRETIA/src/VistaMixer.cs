@@ -96,7 +96,7 @@ namespace SYRETIA
             if (VistaVolumeChanged != null)
             {
                 //CoreAudio returns the volume level as a float (0-1)
-                VistaVolumeChanged((int)Math.Truncate(data.MasterVolume * 100), data.Muted);
+                VistaVolumeChanged?.Invoke((int)Math.Round(data.MasterVolume * 100), data.Muted);
             }
         }
 
@@ -194,7 +194,7 @@ namespace SYRETIA
                 if (line == 0)
                 {
                     //First Line is Master volume control
-                    retval = (int)(Math.Round(device.AudioEndpointVolume.MasterVolumeLevelScalar, 2) * 100);
+                    retval = (int)Math.Round(device.AudioEndpointVolume.MasterVolumeLevelScalar * 100);
                 }
                 else if (line > 0 && line <= PlaybackEnum.PlaybackMixerControls.Count)
                 {
