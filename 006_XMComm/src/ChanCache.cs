@@ -18,7 +18,7 @@ namespace XMComm
 			Changed = false;	
 
 			// Loading here means a new cache starts with whatever was last saved, or empty if no
-			// file exists.
+			// file exists or it cannot be read.
 			Read();		
 		}
 
@@ -102,7 +102,7 @@ namespace XMComm
 					if(!System.IO.Directory.Exists(DataPath))
 						System.IO.Directory.CreateDirectory(DataPath);
 
-					System.Xml.XmlTextWriter xr = new System.Xml.XmlTextWriter(DataFile,null);
+					using System.Xml.XmlTextWriter xr = new System.Xml.XmlTextWriter(DataFile,null);
 					xr.Formatting = System.Xml.Formatting.Indented;
 		 
 					xr.WriteStartDocument();
@@ -145,7 +145,7 @@ namespace XMComm
 
 				if(System.IO.File.Exists(DataFile))
 				{
-					System.Xml.XmlTextReader xr = new System.Xml.XmlTextReader(DataFile);
+					using System.Xml.XmlTextReader xr = new System.Xml.XmlTextReader(DataFile);
 					xr.XmlResolver = null;
 					while (xr.Read()) 
 					{
@@ -169,7 +169,7 @@ namespace XMComm
 			}
 			catch
 			{
-				throw new Exception("Error trying to write XML file");
+				Cache.Clear();
 			}
 		}
 
