@@ -9,7 +9,7 @@ namespace Tests
 {
     /// <summary>
     /// The Venice5 plug-in's jobs, through the front-end stand-in, driving the module stand-in
-    /// through 001's driver: FM stations at 88.6, 93.7, 98.1, 101.1 and 105.4; the services Radio
+    /// through the DABRadio driver: FM stations at 88.6, 93.7, 98.1, 101.1 and 105.4; the services Radio
     /// Alpha, Talk Beta and Gamma Classic on National One, City Sound and Sport Live on Local Two.
     /// </summary>
     public class Venice5Tests
