@@ -273,10 +273,7 @@ namespace DABRadio
             }
             else
             {
-                ASCIIEncoding ae = new ASCIIEncoding();
-                string freqband = Frequency + Band.ToString();
-                byte[] buf = ae.GetBytes(freqband);
-                hash = BufferCRC(buf);
+                hash = BufferCRC(Encoding.ASCII.GetBytes(Frequency + Band.ToString()));
             }
             return hash;
         }
@@ -293,8 +290,7 @@ namespace DABRadio
             int j = 0;
             do
             {
-                UInt16 c = Buffer[j];
-                CRC ^= (UInt16)(c << 8);
+                CRC ^= (UInt16)(Buffer[j] << 8);
                 i = 0;
                 do
                 {
@@ -312,7 +308,7 @@ namespace DABRadio
                 j++;
             }
             while (j < Buffer.Length);
-            return ((UInt16)(CRC ^ 0xFFFF));
+            return (UInt16)(CRC ^ 0xFFFF);
         }
 
     }

@@ -3,7 +3,6 @@ using System.IO.Ports;
 using System.Text;
 using System.Timers;
 using System.Threading;
-using System.Reflection;
 using System.Diagnostics;
 using System.Collections.Generic;
 
@@ -224,8 +223,7 @@ namespace DABRadio
         /// </summary>
         private string ArrayToString(byte[] SourceArray, byte SourceIndex, byte Length)
         {
-            ASCIIEncoding enc = new ASCIIEncoding();
-            return enc.GetString(SourceArray, SourceIndex, Length);
+            return Encoding.ASCII.GetString(SourceArray, SourceIndex, Length);
         }
 
         /// <summary>
@@ -238,8 +236,7 @@ namespace DABRadio
             ushort CRC = 0xFFFF;
             for (int i = 0; i <= 29; i++)
             {
-                ushort offset = Buffer[i];
-                CRC = (ushort)(CRC ^ (offset << 8));
+                CRC = (ushort)(CRC ^ (Buffer[i] << 8));
                 for (int j = 0; j <= 7; j++)
                 {
                     if ((CRC & 0x8000) == 0x8000)
@@ -273,7 +270,6 @@ namespace DABRadio
 
         public string Version()
         {
-            Assembly assembly = Assembly.GetExecutingAssembly();
             return "Version not implemented";
         }
 
@@ -364,7 +360,7 @@ namespace DABRadio
         }
         #endregion
 
-        #region Queue and Serial Port Hanling Functions
+        #region Queue and Serial Port Handling Functions
         private void SendCommandToModule(ModuleSystems system, ModuleCommands command)
         {
             SendCommandToModule(system, command, new byte[0]);
@@ -417,7 +413,7 @@ namespace DABRadio
                     message[0] = type;
                     message[1] = (byte)request.System;
                     message[2] = _SequenceID;
-                    message[3] = (byte)(payloadSize);
+                    message[3] = (byte)payloadSize;
                     message[4] = (byte)request.Command;
                     // The first frame carries at most 25 data bytes, in bytes 5..29.
                     Array.Copy(request.Data, msgIndex, message, 5, (payloadSize > 25) ? 25 : payloadSize - 1);
@@ -441,9 +437,6 @@ namespace DABRadio
                                 break;
                             case 0x15:
                                 type = 0x16;
-                                break;
-                            default:
-                                type = type;
                                 break;
                         }
 
@@ -548,23 +541,23 @@ namespace DABRadio
         /// </summary>
         private void CheckForChange()
         {
-            bool rtr = false;
+            bool statusChange = false;
             bool nameChange = false;
             bool textChange = false;
             if (_Station.Audiomode != _StationLast.Audiomode)
             {
                 _StationLast.Audiomode = _Station.Audiomode;
-                rtr = true;
+                statusChange = true;
             }
             if (_Station.BitRate != _StationLast.BitRate)
             {
                 _StationLast.BitRate = _Station.BitRate;
-                rtr = true;
+                statusChange = true;
             }
             if (_Station.SignalQuality != _StationLast.SignalQuality)
             {
                 _StationLast.SignalQuality = _Station.SignalQuality;
-                rtr = true;
+                statusChange = true;
             }
 
             if (_Station.ServiceName != _StationLast.ServiceName)
@@ -579,7 +572,7 @@ namespace DABRadio
                 textChange = true;
             }
 
-            if (rtr)
+            if (statusChange)
                 RaiseRadioStatusEvent(_Station.Audiomode, _Station.BitRate, _Station.SignalQuality);
             if (nameChange)
             {
@@ -812,7 +805,7 @@ namespace DABRadio
                                         }
                                         // Bit 1 set means mono. The FM full-status decode below
                                         // uses the opposite sense for its own bit.
-                                        _Station.Audiomode = (((parameters[1] & 0x02)) == 0x02 ? AudioMode.Mono : AudioMode.Stereo);
+                                        _Station.Audiomode = (parameters[1] & 0x02) == 0x02 ? AudioMode.Mono : AudioMode.Stereo;
                                         break;
                                     case 0x08: // Station
                                         int value = parameters[0];
@@ -836,10 +829,10 @@ namespace DABRadio
                                         // are minute, hour, day and month.
                                         if (BitConverter.IsLittleEndian)
                                             Array.Reverse(parameters, 4, 2);
-                                        short ms = BitConverter.ToInt16(parameters, 4);
+                                        short year = BitConverter.ToInt16(parameters, 4);
                                         // Out-of-range date fields throw here. The outer catch
                                         // only logs the error.
-                                        DateTime date = new DateTime(BitConverter.ToInt16(parameters, 4), parameters[3], parameters[2], parameters[1], parameters[0], 0);
+                                        DateTime date = new DateTime(year, parameters[3], parameters[2], parameters[1], parameters[0], 0);
                                         _DateTime = date.ToString();
                                         Dump("DateTime=" + _DateTime);
                                         break;
@@ -874,12 +867,12 @@ namespace DABRadio
                                     // big-endian level, capped at 1535 and scaled to 0..100. For
                                     // example, 0x02FF = 767 gives 49.
                                     case 0x0E: // Full status command 11 returned
-                                        _Station.Audiomode = (((parameters[5] & 0x02)) == 0x02 ? AudioMode.Stereo : AudioMode.Mono);
-                                        int Serv = (parameters[6] * 256) + parameters[7];
+                                        _Station.Audiomode = (parameters[5] & 0x02) == 0x02 ? AudioMode.Stereo : AudioMode.Mono;
+                                        int level = (parameters[6] * 256) + parameters[7];
 
-                                        if (Serv > 1535)
-                                            Serv = 1535;
-                                        _Station.SignalQuality = Serv * 100 / 1535;
+                                        if (level > 1535)
+                                            level = 1535;
+                                        _Station.SignalQuality = level * 100 / 1535;
                                         break;
                                 }
                                 break;
@@ -896,7 +889,7 @@ namespace DABRadio
                         // The percentage is derived from bytes 2..3 of the scan parameters. For
                         // example, 0x2AB5 gives 0% and 0x2AB5 + 0xFB1 gives 100%.
                         TimeLeft = TimeLeft - 0x2AB5;
-                        int pc = (TimeLeft) * 100 / 0xFB1;
+                        int pc = TimeLeft * 100 / 0xFB1;
                         // A high byte of 0x3A marks the end of the scan.
                         if (parameters[2] == 0x3A)
                             _isScanning = false;
@@ -1139,7 +1132,7 @@ namespace DABRadio
 				{
 					case RadioBand.FM:
 						// The FM power-on sends one data byte of 0x01. DAB power-on sends none.
-						SendCommandToModule(ModuleSystems.Power, ModuleCommands.FMOn, (byte)0x01);
+						SendCommandToModule(ModuleSystems.Power, ModuleCommands.FMOn, 0x01);
 						break;
 					case RadioBand.DAB:
 						SendCommandToModule(ModuleSystems.Power, ModuleCommands.DABOn);
@@ -1183,14 +1176,14 @@ namespace DABRadio
         public void DABStationDown()
         {
             if ((_Power == RadioState.RadioOn) && (Band == RadioBand.DAB) && (!_isScanning))
-                SendCommandToModule(ModuleSystems.DABStation, ModuleCommands.DABScrollDown, (byte)0x00);
+                SendCommandToModule(ModuleSystems.DABStation, ModuleCommands.DABScrollDown, 0x00);
         }
 
         public void DABStationUp()
         {
             if ((_Power == RadioState.RadioOn) && (Band == RadioBand.DAB) && (!_isScanning))
             {
-                SendCommandToModule(ModuleSystems.DABStation, ModuleCommands.DABScrollUp, (byte)0x00);
+                SendCommandToModule(ModuleSystems.DABStation, ModuleCommands.DABScrollUp, 0x00);
                 Dump("DABStationUp()");
             }
         }
@@ -1274,7 +1267,7 @@ namespace DABRadio
 				Dump("RadioFM()");
 				_Station.Clear();
                 CMD_RadioOff(true); // Need message off event before moving on to start FM
-                SendCommandToModule(ModuleSystems.Power, ModuleCommands.FMOn, (byte)0x01);
+                SendCommandToModule(ModuleSystems.Power, ModuleCommands.FMOn, 0x01);
 				_Band = RadioBand.FM;
 			}
 		}
@@ -1329,7 +1322,7 @@ namespace DABRadio
             {
                 // Stops a running scan by queueing a tune step with a zero step value.
                 SendCommandToModule(ModuleSystems.FMTuner, ModuleCommands.FMAuto);
-                SendCommandToModule(ModuleSystems.FMTuner, ModuleCommands.FMTuneUp, (byte)0x00);
+                SendCommandToModule(ModuleSystems.FMTuner, ModuleCommands.FMTuneUp, 0x00);
                 Dump("FMScanStop()");
             }
         }
