@@ -218,7 +218,7 @@ namespace HDRadio
         private void waveIn_DataAvailable(object sender, WaveInEventArgs e)
         {
             //Pass data out to output stream
-            mainOutputStream.setms(e.Buffer, e.BytesRecorded);
+            mainOutputStream.AddSamples(e.Buffer, e.BytesRecorded);
         }
 
         #endregion

@@ -84,14 +84,11 @@ namespace HDRadio
             }
 
 
-            // The form is reached by reflection and must expose IsShowPL, Tag and PLValue. A
+            // The form is reached by reflection and must expose IsShowPL and PLValue. A
             // missing member throws MissingMethodException.
             if (Radio.Active && frm != null)
             {
                 bool shown = (bool)frm.GetType().InvokeMember("IsShowPL",
-                   System.Reflection.BindingFlags.GetProperty, null, frm, null);
-
-                string pref = "" + (string)frm.GetType().InvokeMember("Tag",
                    System.Reflection.BindingFlags.GetProperty, null, frm, null);
 
                 if (shown)
@@ -186,7 +183,7 @@ namespace HDRadio
         public static int RLoadPresets(string fileName, string cachePath, bool localMode)
         {
             string filePath;
-            int temp = 0;
+            int lastTuned = 0;
             string strLine;
             string[] strArr;
 
@@ -234,13 +231,13 @@ namespace HDRadio
                                 // A header with fewer than three '|' fields throws
                                 // IndexOutOfRangeException. The catch then stops loading and the
                                 // return stays 0.
-                                temp = Val(strArr[0]);
+                                lastTuned = Val(strArr[0]);
                                 Radio.LastFMFreq = Val(strArr[1]);
                                 Radio.LastAMFreq = Val(strArr[2]);
                             }
                             else
                             {
-                                temp = Val(strLine);
+                                lastTuned = Val(strLine);
                             }
                         }
                         while (!fileReader.EndOfStream)
@@ -263,7 +260,7 @@ namespace HDRadio
 
                 }
             }
-            return temp;
+            return lastTuned;
         }
 
         /// <summary>
@@ -322,9 +319,6 @@ namespace HDRadio
                 return;
             }
 
-            string pref = "" + (string)frm.GetType().InvokeMember("Tag",
-               System.Reflection.BindingFlags.GetProperty, null, frm, null);
-
             bool shown = (bool)frm.GetType().InvokeMember("IsShowPL",
                System.Reflection.BindingFlags.GetProperty, null, frm, null);
 
@@ -345,11 +339,11 @@ namespace HDRadio
                 {
                     // Values above 1710 are divided by 100 and shown with one decimal, so 9850
                     // shows as "98.5". Smaller values are shown as stored, so "1010" stays "1010".
-                    text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > 1710 ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]) + " - " + _PlayListNames[t];
+                    text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > Radio.AM_U_FREQ ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]) + " - " + _PlayListNames[t];
                 }
                 else
                 {
-                    text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > 1710 ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]) ;
+                    text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > Radio.AM_U_FREQ ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]) ;
                 }
 
                 frm.GetType().InvokeMember("PLAddItem",
@@ -379,9 +373,6 @@ namespace HDRadio
                 return;
             }
 
-            string pref = "" + (string)frm.GetType().InvokeMember("Tag",
-               System.Reflection.BindingFlags.GetProperty, null, frm, null);
-
             bool shown = (bool)frm.GetType().InvokeMember("IsShowPL",
                System.Reflection.BindingFlags.GetProperty, null, frm, null);
 
@@ -396,11 +387,11 @@ namespace HDRadio
             // thrown.
             if (_PlayListNames[t] != "")
             {
-                text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > 1710 ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]) + " - " + _PlayListNames[t];
+                text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > Radio.AM_U_FREQ ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]) + " - " + _PlayListNames[t];
             }
             else
             {
-                text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > 1710 ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]);
+                text = (t + 1) + ". " + (Val(_PlayListFreqs[t]) > Radio.AM_U_FREQ ? string.Format("{0:0.0}", ((decimal)Val(_PlayListFreqs[t]) / 100)) : _PlayListFreqs[t]);
             }
 
             frm.GetType().InvokeMember("PLAddItem",
@@ -530,9 +521,6 @@ namespace HDRadio
             {
                 return;
             }
-
-            string pref = "" + (string)frm.GetType().InvokeMember("Tag",
-               System.Reflection.BindingFlags.GetProperty, null, frm, null);
 
             bool shown = (bool)frm.GetType().InvokeMember("IsShowPL",
                System.Reflection.BindingFlags.GetProperty, null, frm, null);

@@ -367,9 +367,8 @@ namespace HDRadio
                         PLValue = (int)frm.GetType().InvokeMember("PLValue", System.Reflection.BindingFlags.GetProperty, null, frm, null);
                         if (sCMDs[0] == "addpreset")
                         {
-                            string sName = Radio.RDS_Name;
                             // The new preset's keyboard is pre-filled with the current RDS name.
-                            SDK.Execute("OSKTEXT;" + sName);
+                            SDK.Execute("OSKTEXT;" + Radio.RDS_Name);
                         }
                     }
                     iRet = 0;
@@ -403,7 +402,7 @@ namespace HDRadio
                                     // 98.5 becomes 9850. Values of 530 or more pass as they are,
                                     // so 1010 stays 1010 for AM. The int cast truncates any
                                     // fraction.
-                                    Radio.RadioTune((int)(OSKValue < 530 ? OSKValue * 100 : OSKValue));//Checks for KHz or MHz
+                                    Radio.RadioTune((int)(OSKValue < Radio.AM_L_FREQ ? OSKValue * 100 : OSKValue));//Checks for KHz or MHz
                                 }
                                 break;
                             case "preset":
@@ -705,7 +704,7 @@ namespace HDRadio
 
                         // Learning starts at 8790, which is 87.9 MHz in the same units as
                         // CurrentFreq. The 1 s timer then polls the seek progress.
-                        Radio.RadioTune(8790);
+                        Radio.RadioTune(Radio.FM_L_FREQ);
 
                         _SurfTimer.Interval = 1000;
                         _SurfTimer.Enabled = true;
@@ -793,12 +792,12 @@ namespace HDRadio
                 case "fmam":
                     // Frequencies of 8790 or more are FM, stored as MHz times 100. Lower values
                     // are AM in kHz.
-                    if (Radio.CurrentFreq >= 8790) { currentFreq = "FM"; } else { currentFreq = "AM"; }
+                    if (Radio.CurrentFreq >= Radio.FM_L_FREQ) { currentFreq = "FM"; } else { currentFreq = "AM"; }
                     sRet = currentFreq; //Tests for MHz = FM and KHz = AM
                     break;
 
                 case "mhzkhz":
-                    if (Radio.CurrentFreq >= 8790) { currentFreq = "MHz"; } else { currentFreq = "KHz"; }
+                    if (Radio.CurrentFreq >= Radio.FM_L_FREQ) { currentFreq = "MHz"; } else { currentFreq = "KHz"; }
                     sRet = currentFreq;
                     break;
 
@@ -806,7 +805,7 @@ namespace HDRadio
                 case "frequence":
                     // 10110 shows as "101.1" using the current culture's decimal separator, while
                     // AM 1010 shows as "1010".
-                    if (Radio.CurrentFreq >= 8790) { currentFreq = string.Format("{0:0.0}", ((decimal)Radio.CurrentFreq / 100)); } else { currentFreq = Radio.CurrentFreq.ToString(); }
+                    if (Radio.CurrentFreq >= Radio.FM_L_FREQ) { currentFreq = string.Format("{0:0.0}", ((decimal)Radio.CurrentFreq / 100)); } else { currentFreq = Radio.CurrentFreq.ToString(); }
                     sRet = currentFreq;
                     break;
 
@@ -873,8 +872,7 @@ namespace HDRadio
                 case "hdartist5":
                 case "hdartist6":
                     // The last character picks the subchannel, so "hdartist3" reads subchannel 3.
-                    int iIndex = int.Parse(LBL.Substring(LBL.Length - 1));
-                    sRet = Radio.HDArtist(iIndex);
+                    sRet = Radio.HDArtist(int.Parse(LBL.Substring(LBL.Length - 1)));
                     break;
 
                 case "hdtitle":
@@ -887,8 +885,7 @@ namespace HDRadio
                 case "hdtitle4":
                 case "hdtitle5":
                 case "hdtitle6":
-                    int iIndex2 = int.Parse(LBL.Substring(LBL.Length - 1));
-                    sRet = Radio.HDTitle(iIndex2);
+                    sRet = Radio.HDTitle(int.Parse(LBL.Substring(LBL.Length - 1)));
                     break;
 
                 case "hdtrackname":
@@ -901,8 +898,8 @@ namespace HDRadio
                 case "hdtrackname4":
                 case "hdtrackname5":
                 case "hdtrackname6":
-                    int iIndex3 = int.Parse(LBL.Substring(LBL.Length - 1));
-                    sRet = Radio.HDArtist(iIndex3) + " - " + Radio.HDTitle(iIndex3);
+                    int iIndex = int.Parse(LBL.Substring(LBL.Length - 1));
+                    sRet = Radio.HDArtist(iIndex) + " - " + Radio.HDTitle(iIndex);
                     break;
 
                 case "hdsub":
@@ -935,7 +932,7 @@ namespace HDRadio
                         break;
                     case "trackname":
                     case "audiotrack":
-                        if (Radio.CurrentFreq >= 8790)
+                        if (Radio.CurrentFreq >= Radio.FM_L_FREQ)
                         {
                             // Gives for example "101.1", with " - " and the preset name appended
                             // when a named preset is selected.
@@ -1013,7 +1010,7 @@ namespace HDRadio
                 case "fmam":
                     // bool.ToString gives "True" or "False", matching the literal strings used
                     // below.
-                    sRet = (Radio.CurrentFreq >= 8790).ToString();
+                    sRet = (Radio.CurrentFreq >= Radio.FM_L_FREQ).ToString();
                     break;
 
                 case "rdsta":
@@ -1115,7 +1112,7 @@ namespace HDRadio
                             }
                             // Both bounds are exclusive, so the 8790 starting point itself and
                             // 10790 are never stored.
-                            if (Radio.CurrentFreq > 8790 && Radio.CurrentFreq < 10790)  //Only if FM freq
+                            if (Radio.CurrentFreq > Radio.FM_L_FREQ && Radio.CurrentFreq < Radio.FM_U_FREQ)  //Only if FM freq
                             {
                                 // With 3 presets the new one is named "Preset 4". After the add,
                                 // RListAdd receives the zero-based index, count minus 1.

@@ -255,7 +255,7 @@ namespace HDRadio
             if (F == 0) return;
             // FM is held in hundredths of a MHz, so 10110 is sent as "101.1 FM". Anything below
             // FM_L_FREQ is sent as a plain AM kHz value.
-            string freq = F >= FM_L_FREQ ? string.Format( "{0:0.0} FM", (decimal)F / 100M ) : F.ToString() + " AM";
+            string freq = F >= FM_L_FREQ ? string.Format( "{0:0.0} FM", F / 100M ) : F.ToString() + " AM";
             // Under a culture with a decimal comma the format yields "101,1", so the comma is
             // swapped back to a dot before the text reaches the tuner.
             freq = freq.Replace(",", ".");
@@ -722,7 +722,7 @@ namespace HDRadio
         {
             // Scales the HD level onto the same 0 to 65535 range as the analogue signal. A reading
             // of half HDSignalLevelMax gives 32767.
-            _HDSignal = (int)((decimal)state / (decimal)MyHDRadio.HDSignalLevelMax * 65535M);
+            _HDSignal = (int)((decimal)state / MyHDRadio.HDSignalLevelMax * 65535M);
         }
         static private void MyHDRadio_HDRadioEventTunerSignalStrength(int state)
         {
@@ -731,7 +731,7 @@ namespace HDRadio
             if (state == 0) state = 3000;
             if (state > 3000) state = 3000;
 
-            _RSignal = (int)((decimal)state / 3000M * 65535M);
+            _RSignal = (int)(state / 3000M * 65535M);
         }
         static private void MyHDRadio_HDRadioEventTunerSeeking(string message)
         {

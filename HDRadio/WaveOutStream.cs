@@ -21,7 +21,7 @@ namespace HDRadio
         /// Only whole 16-bit samples are queued: bufferLength / 2 rounds down, so an odd trailing
         /// byte is dropped. Input is ignored unless Start has been called.
         /// </summary>
-        public void setms(byte[] buffer, int bufferLength)
+        public void AddSamples(byte[] buffer, int bufferLength)
         {
             if (Streaming)
             {
@@ -120,19 +120,19 @@ namespace HDRadio
         {
             get
             {
-                // A new format object is built on every get, so the channel count read by setms is
+                // A new format object is built on every get, so the channel count read by AddSamples is
                 // always 4.
-                WaveFormatExtensible PCMDQ = new WaveFormatExtensible(44100, 16, 4);
-                PCMDQ.ChannelMask = 3 | 16 | 32; ;
+                WaveFormatExtensible format = new WaveFormatExtensible(44100, 16, 4);
+                format.ChannelMask = 3 | 16 | 32;
 
-                return PCMDQ;
+                return format;
             }
         }
 
         public override long Length
         {
             // This is the number of bytes still queued, and it shrinks as Read drains the queue.
-            get { return ((long)SourceStream.Count); }
+            get { return SourceStream.Count; }
         }
 
         public override long Position
