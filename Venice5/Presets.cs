@@ -94,10 +94,10 @@ namespace Venice5
 			}
 			if (Radio.Active && frm != null)
 			{
-				bool bSEPG = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
-				string sS = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
-				if (bSEPG)
-					if (sS == "radio_player.skin" || sS == "menu.skin")
+				bool shown = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
+				string skin = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
+				if (shown)
+					if (skin == "radio_player.skin" || skin == "menu.skin")
 						if (_RPreset > 0)
 							frm.GetType().InvokeMember("PLValue", BindingFlags.SetProperty, null, frm, new object[] { RPreset - 1 });
 						else
@@ -234,9 +234,9 @@ namespace Venice5
 		public static void RUpdateList(ref Object frm)
 		{
 			if (frm == null) return;
-			string sS = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
-			bool bSEPG = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
-			if (!bSEPG || sS != "radio_player.skin") return;
+			string skin = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
+			bool shown = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
+			if (!shown || skin != "radio_player.skin") return;
 
 			// As in RCheckPreset, _RPreset ends as the 1-based number of the matching row, or 0.
 			_RPreset = 0;
@@ -275,9 +275,9 @@ namespace Venice5
 		{
 			// Update List from Preset event
 			if (frm == null) return;
-			string sS = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
-			bool bSEPG = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
-			if (!bSEPG || sS != "radio_player.skin")
+			string skin = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
+			bool shown = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
+			if (!shown || skin != "radio_player.skin")
 				return;
 			_RPreset = 0;
 
@@ -301,8 +301,7 @@ namespace Venice5
 		/// </summary>
 		public static void RPresetAdd(Station station, string text)
 		{
-			Station tmp = new Station();
-			tmp = station.Clone();
+			Station tmp = station.Clone();
 			tmp.ServiceName = text;
 			tmp.Text = null;
 			_SavedData.PlayList.Add(tmp.Clone());
@@ -322,8 +321,8 @@ namespace Venice5
 		public static void RPresetDelete(ref Object frm)
 		{
 			// Delete Stn if invoked from context menu
-			string sS = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
-			if (sS == "radio_player.skin")
+			string skin = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
+			if (skin == "radio_player.skin")
 			{
 				// PLValue is the selected 0-based row; a value outside the list makes RemoveAt
 				// throw.
@@ -387,11 +386,11 @@ namespace Venice5
 		public static void RMovePreset(ref Object frm, bool up)
 		{
 			if (frm == null) return;
-			string sS = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
-			bool bSEPG = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
-			if (!bSEPG || sS != "radio_player.skin") return;
+			string skin = (string)frm.GetType().InvokeMember("Tag", BindingFlags.GetProperty, null, frm, null);
+			bool shown = (bool)frm.GetType().InvokeMember("IsShowPL", BindingFlags.GetProperty, null, frm, null);
+			if (!shown || skin != "radio_player.skin") return;
 
-			Station tmp = new Station();
+			Station tmp;
 			var PLValue = (int)frm.GetType().InvokeMember("PLValue", BindingFlags.GetProperty, null, frm, null);
 			if (up) // Up
 			{

@@ -592,16 +592,16 @@ namespace Venice5
                         {
                             _SearchMode = SModes.Scan;
 
-                            int SecVar;
+                            int interval;
                             // The setting is in seconds. A value of 0 or an unparsable value falls
                             // back to 10 s, and "5" gives 5000 ms.
-                            Int32.TryParse(SDK.GetInfo("=$scansecs$"), out SecVar);
-                            SecVar = SecVar * 1000;
-                            if (SecVar == 0)
+                            Int32.TryParse(SDK.GetInfo("=$scansecs$"), out interval);
+                            interval = interval * 1000;
+                            if (interval == 0)
                             {
-                                SecVar = 10000;
+                                interval = 10000;
                             }
-                            _SurfTimer.Interval = SecVar;
+                            _SurfTimer.Interval = interval;
                             _SurfTimer.Enabled = true;
                             // The first seek happens now rather than after one full interval.
                             Radio.RadioSeekUp();
@@ -618,14 +618,14 @@ namespace Venice5
                     {
                         // Unlike scan, surf runs on either band because it steps through presets.
                         _SearchMode = SModes.Surf;
-                        int SecVar;
-                        Int32.TryParse(SDK.GetInfo("=$scansecs$"), out SecVar);
-                        SecVar = SecVar * 1000;
-                        if (SecVar == 0)
+                        int interval;
+                        Int32.TryParse(SDK.GetInfo("=$scansecs$"), out interval);
+                        interval = interval * 1000;
+                        if (interval == 0)
                         {
-                            SecVar = 10000;
+                            interval = 10000;
                         }
-                        _SurfTimer.Interval = SecVar;
+                        _SurfTimer.Interval = interval;
                         _SurfTimer.Enabled = true;
                         Presets.RPresetUp();
                     }
@@ -695,24 +695,24 @@ namespace Venice5
                                     // Without one, it is used as the raw frequency value.
                                     if (CMDArray[1].Contains(".") || CMDArray[1].Contains(","))
                                     {
-                                           var intVar = 0.0M;
+                                           var freq = 0.0M;
                                             
-                                            decimal.TryParse(CMDArray[1], out intVar);
-                                            intVar = intVar * 100;
+                                            decimal.TryParse(CMDArray[1], out freq);
+                                            freq = freq * 100;
                                             // A zero or unparsable value leaves the tuner where it
                                             // is.
-                                            if (intVar != 0)
+                                            if (freq != 0)
                                             {
-                                                Radio.RadioTune((int)intVar);
+                                                Radio.RadioTune((int)freq);
                                            }
                                     }
                                      else
                                     {
-                                          var intVar =0;
-                                          Int32.TryParse(CMDArray[1], out intVar);
-                                          if (intVar != 0)
+                                          var freq =0;
+                                          Int32.TryParse(CMDArray[1], out freq);
+                                          if (freq != 0)
                                           {
-                                                Radio.RadioTune(intVar);
+                                                Radio.RadioTune(freq);
                                            }
                                    }
                             }
@@ -796,7 +796,7 @@ namespace Venice5
                             Refresh(ref rPForm);
                             // Learning starts from this fixed frequency and relies on later seeks
                             // moving upward from it.
-                            Radio.RadioTune(8770);
+                            Radio.RadioTune(Radio.FM_L_FREQ);
                             // Learning polls once a second. Each tick checks whether the last seek
                             // has landed.
                             _SurfTimer.Interval = 1000;
@@ -810,8 +810,7 @@ namespace Venice5
                     {
                         if(CMDArray[1] != "")
                         {
-                            DABRadio.Station TestStation = Presets.RLoadFMPreset(CMDArray[1], _ConfigPath);
-                            Radio.RadioTuneP(TestStation);
+                            Radio.RadioTuneP(Presets.RLoadFMPreset(CMDArray[1], _ConfigPath));
                         }
                     }
                     frmNeedsRefresh = 2;
@@ -861,10 +860,9 @@ namespace Venice5
 
                 if (CMDArray[0] == "addpreset")
                 {
-                    string thisStation = Radio.CurrentStation.ServiceName;
                     // The keyboard is pre-filled with the current service name as the suggested
                     // preset name.
-                    SDK.Execute("OSKTEXT;" + thisStation);
+                    SDK.Execute("OSKTEXT;" + Radio.CurrentStation.ServiceName);
 
                 }
 
@@ -1035,8 +1033,7 @@ namespace Venice5
                     ReturnValue = Radio.DAB_ScanStatus;
                     break;
                 case "dabscanprogress":
-                    int progressVal = Radio.DAB_ScanProgress;
-                    ReturnValue = progressVal.ToString();
+                    ReturnValue = Radio.DAB_ScanProgress.ToString();
                     break;
 
 
@@ -1128,10 +1125,9 @@ namespace Venice5
             switch (IND.ToLower())
             {
                  case "stereo":
-                    bool SState = Radio.RStereo;
                     // Indicators are returned as bool.ToString() text, "True" or "False". Unknown
                     // names return an empty string.
-                    ReturnValue = SState.ToString();
+                    ReturnValue = Radio.RStereo.ToString();
                     break;
                 case "fmam":
                     if (Radio.CurrentBand == DABRadio.RadioBand.FM)

@@ -61,22 +61,22 @@ namespace Venice5
 #region "RADIO COMMS"
         public static bool RadioCheck()
         {
-            bool RadioState = false;
+            bool available = false;
             // A port of -1 shows no error screen, but no radio object is made on it, so it is not
             // available. A port of 0 means disabled. Any other port is usable only if the module
             // was found during start-up.
             if (ComPort == -1)
             {
-                RadioState = false;
+                available = false;
             }
             else if (ComPort == 0)
                 SDK.ErrScrn("Venice5", "Device Error", "Sorry, The RadioPort is set to 0(Disabled).", -1);
             else if (RadioNotFound)
                 SDK.ErrScrn("Venice5", "Device Error", "Sorry, The Venice5 Radio could not be found. Check comport settings.\nCheck Connections. (Restart Required)", -1);
             else
-                RadioState = true;
+                available = true;
 
-            return RadioState;
+            return available;
         }
         public static void RadioStart(RRRadio mRRRadio)
         {
@@ -236,10 +236,9 @@ namespace Venice5
 
         static void _Venice5_FmTuneEvent(Object sender, FmTuneEventArgs e)
         {
-            string FStr = e.Frequency;
-            DoLog("FmTuneEvent: TUNED to " + FStr);
+            DoLog("FmTuneEvent: TUNED to " + e.Frequency);
             Decimal Dec;
-            Decimal.TryParse(FStr, out Dec);
+            Decimal.TryParse(e.Frequency, out Dec);
             // Parses the frequency string into the same hundredths-based scale as FM_L_FREQ and
             // FM_U_FREQ. For example, "98.10" becomes 9810. If parsing fails, Dec stays 0, so
             // CurrentFreq and LastFMFreq are set to 0.
@@ -256,17 +255,16 @@ namespace Venice5
 
         static void _Venice5_FmScanEvent(Object sender, FMScanEventArgs e)
         {
-            string FStr = e.Frequency;
             // While seeking, only the displayed FM frequency follows the module. RDS text and name
             // are kept, and the preset check waits until the scan settles. In the DAB band this
             // branch only logs.
             if (e.Scanning == true)
             {
-                DoLog("Radio Seeking: " + FStr);
+                DoLog("Radio Seeking: " + e.Frequency);
                 if (CurrentBand == RadioBand.FM)
                 {
                     Decimal Dec;
-                    Decimal.TryParse(FStr, out Dec);
+                    Decimal.TryParse(e.Frequency, out Dec);
                     CurrentFreq = (int)(Dec * 100);
                 }//DAB handled elsewhere
                 return;
@@ -438,8 +436,7 @@ namespace Venice5
         {
             get
             {
-                bool Stereo = false;
-                return Stereo;
+                return false;
             }
         }
 
