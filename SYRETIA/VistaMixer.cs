@@ -244,7 +244,7 @@ namespace SYRETIA
                     {
                         // Left is quieter, so the result lands in 50..100. For example, left 0.4
                         // and right 0.8 give 50 + (50 - 25) = 75.
-                        _Balance = (int)Math.Round((double)(50 + (50 - (left * 50 / right))));
+                        _Balance = (int)Math.Round(50 + (50 - (left * 50 / right)));
                     }
                 }
                 else
@@ -253,7 +253,7 @@ namespace SYRETIA
                     {
                         // Right is quieter or equal, so the result lands in 0..50. For example,
                         // left 0.8 and right 0.4 give 25, and equal channels give 50.
-                        _Balance = (int)Math.Round((double)(right * 50 / left));
+                        _Balance = (int)Math.Round(right * 50 / left);
                     }
                 }
             }

@@ -46,7 +46,7 @@ namespace XMComm
 		/// </summary>
 		public int ChannelPresent(int Channel)
 		{
-			string[] data = new string[2];
+			string[] data;
 
 			if(Cache.Count == 0)
 				return -1;
@@ -102,22 +102,22 @@ namespace XMComm
 					if(!System.IO.Directory.Exists(DataPath))
 						System.IO.Directory.CreateDirectory(DataPath);
 
-					using System.Xml.XmlTextWriter xr = new System.Xml.XmlTextWriter(DataFile,null);
-					xr.Formatting = System.Xml.Formatting.Indented;
+					using System.Xml.XmlTextWriter xw = new System.Xml.XmlTextWriter(DataFile,null);
+					xw.Formatting = System.Xml.Formatting.Indented;
 		 
-					xr.WriteStartDocument();
-					xr.WriteStartElement("XMChannels"); //start the new section
+					xw.WriteStartDocument();
+					xw.WriteStartElement("XMChannels"); //start the new section
 					foreach(string[] ChanData in Cache)
 					{
-						xr.WriteElementString("CNum",ChanData[0]);
-						xr.WriteElementString("CName",ChanData[1]);
+						xw.WriteElementString("CNum",ChanData[0]);
+						xw.WriteElementString("CName",ChanData[1]);
 					}
 
-					xr.WriteEndElement();
-					xr.WriteEndDocument();
+					xw.WriteEndElement();
+					xw.WriteEndDocument();
 
-					xr.Flush();
-					xr.Close();
+					xw.Flush();
+					xw.Close();
 				}
 				catch
 				{
