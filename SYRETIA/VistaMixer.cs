@@ -93,11 +93,8 @@ namespace SYRETIA
         private void AudioEndpointVolume_OnVolumeNotification(AudioVolumeNotificationData data)
         {
             // The event is only raised when a COM or .NET client has subscribed.
-            if (VistaVolumeChanged != null)
-            {
-                //CoreAudio returns the volume level as a float (0-1)
-                VistaVolumeChanged?.Invoke((int)Math.Round(data.MasterVolume * 100), data.Muted);
-            }
+            //CoreAudio returns the volume level as a float (0-1)
+            VistaVolumeChanged?.Invoke((int)Math.Round(data.MasterVolume * 100), data.Muted);
         }
 
         #region VMClient implementation
